@@ -41,9 +41,8 @@ namespace KNmPcoutBD
             Set_Appserver(g_valueA,g_valueB);
 
             // A result of 1 from the login is treated as failure and its error text is raised to
-            // the COM caller; a lost-connection login returns 0 and so passes here without an
-            // error.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // the COM caller; so is a lost-connection login, which returns 0 with 0 as its data.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
            	 throw new COMException(g_Txterror);
             }                 
@@ -77,13 +76,8 @@ namespace KNmPcoutBD
                 return data; 
             }
             catch (TimeoutException e) {  
-               InicializaServer();
-               object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); 
-               if (data == null)
-               {
-                return DBNull.Value;
-               }
-               return data; 
+               // The server may have applied the delta before the timeout, so it is not sent again.
+               throw new COMException(e.GetType().FullName + Message); 
             }            
             catch (Exception e)
             {
@@ -494,12 +488,8 @@ namespace KNmPcoutBD
                 return valor;
             }
             catch (TimeoutException e) {
-                InicializaServer();
-                object[] arrParams = (object[])pDataIN;
-                object[] arrOut;
-                int valor = com.EjecutarSQL(arrParams, out arrOut, out pStError);
-                pDataOUT = arrOut;
-                return valor;                        
+                // The server may have run the statement before the timeout, so it is not run again.
+                throw new COMException(e.GetType().FullName  + "  " + Message); 
             }
             catch (Exception e)
             {
@@ -565,13 +555,18 @@ namespace KNmPcoutBD
 
         /// <summary>
         /// Stores the endpoint values for later reconnects and replaces the channel; the previous
-        /// channel is not closed here.
+        /// channel is then aborted, since after a dropped connection it can't be closed.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            ServiceReference.IKNmPcoutWCF previous = com;
             g_valueA = valueA;
             g_valueB = valueB;
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPcoutWCF>(valueA, valueB).Channel;
+            if (previous != null)
+            {
+                ((System.ServiceModel.IClientChannel)previous).Abort();
+            }
         }
         
         private void OnChannelFaulted (object sender, EventArgs e)

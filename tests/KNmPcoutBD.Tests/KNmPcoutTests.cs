@@ -1,6 +1,11 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Threading;
 using KNmPcoutBD;
 using Xunit;
 
@@ -29,6 +34,46 @@ namespace KNmPcoutBD.Tests
             object dataOut;
             string error;
             Assert.Equal(0, client.ProgramLogin(new object[] { "ADMIN", "secret" }, out dataOut, out error));
+            return client;
+        }
+
+        /// <summary>
+        /// Counts the requests that reach the server and holds each reply back for half a second,
+        /// as a busy server does.
+        /// </summary>
+        private class SlowReplies : IDispatchMessageInspector, IEndpointBehavior
+        {
+            public int Requests;
+
+            public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+            {
+                Interlocked.Increment(ref Requests);
+                return null;
+            }
+
+            public void BeforeSendReply(ref Message reply, object correlationState)
+            {
+                Thread.Sleep(500);
+            }
+
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+            }
+
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+            public void Validate(ServiceEndpoint endpoint) { }
+        }
+
+        /// <summary>
+        /// A logged-in client that waits only 200 ms for the server's answer.
+        /// </summary>
+        private static KNmPcout TimingOut()
+        {
+            KNmPcout client = LoggedIn();
+            object channel = typeof(KNmPcout).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(200);
             return client;
         }
 
@@ -133,6 +178,19 @@ namespace KNmPcoutBD.Tests
             object commandParams = "p";
             Assert.Throws<COMException>(() => client.AS_Execute("dsp", "RUN", ref commandParams, ref ownerData));
             client.Dispose();
+
+            // An update or SQL that timed out may have been done by the server: it is not sent again.
+            SlowReplies slow = new SlowReplies();
+            host.Close();
+            host = new ServiceHost(typeof(KNmPcoutWCF.KNmPcoutWCF));
+            host.AddServiceEndpoint(typeof(ServiceReference.IKNmPcoutWCF), new NetTcpBinding(SecurityMode.None), Address).Behaviors.Add(slow);
+            host.Open();
+            int errorCount;
+            Assert.Throws<COMException>(() => TimingOut().AS_ApplyUpdates("dsp", "delta", 0, out errorCount, ref ownerData));
+            object dataOut;
+            string error;
+            Assert.Throws<COMException>(() => TimingOut().EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
+            Assert.Equal(4, slow.Requests); // two logins, one update, one SQL
         }
 
         [Fact]
