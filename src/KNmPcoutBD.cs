@@ -275,9 +275,8 @@ namespace KNmPcoutBD
                 // The login input is kept before the call so InicializaServer can repeat this
                 // login after a reconnect.
                 g_data_in = p_data_in;
-                object[] datain = (object[])p_data_in;                
                 object[] pData;
-                int a = com.ProgramLogin(datain, out pData, out p_txtError);
+                int a = com.ProgramLogin((object[])p_data_in, out pData, out p_txtError);
 
                 p_data_out = pData;
                 return a;
@@ -396,10 +395,8 @@ namespace KNmPcoutBD
         {
             try
             {
-                object[] PArrPrograma = (object[])pArrPrograma;
-
                 object[] pData;
-                com.BuscarPathProgramaArreglo(PArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
 
                 pDataOUT = pData;
             }
@@ -422,9 +419,7 @@ namespace KNmPcoutBD
         {
             try
             {
-                object[] arrParams = (object[])pDataIN;
-                int valor = com.GenerarRMT(arrParams);
-                return valor;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e) {
                 throw new COMException(e.Message); 
@@ -445,8 +440,7 @@ namespace KNmPcoutBD
         {
             try
             {
-                object[] arrParams = (object[])pDataIN;
-                com.AsignaEmpresa(arrParams);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e) {
                 throw new COMException(e.Message); 
@@ -467,9 +461,8 @@ namespace KNmPcoutBD
         {
             try
             {
-                object[] arrParams = (object[])pDataIN;
                 object[] arrOut;
-                int valor = com.EjecutarSQL(arrParams, out arrOut, out pStError);
+                int valor = com.EjecutarSQL((object[])pDataIN, out arrOut, out pStError);
                 pDataOUT = arrOut;
                 return valor;
 
@@ -479,11 +472,8 @@ namespace KNmPcoutBD
             }
             catch (CommunicationException e) {
                 InicializaServer();
-                // The input is cast again because arrParams from the try block is out of scope in
-                // the catch.
-                object[] arrParams = (object[])pDataIN;
                 object[] arrOut;
-                int valor = com.EjecutarSQL(arrParams, out arrOut, out pStError);
+                int valor = com.EjecutarSQL((object[])pDataIN, out arrOut, out pStError);
                 pDataOUT = arrOut;
                 return valor;
             }
@@ -504,9 +494,8 @@ namespace KNmPcoutBD
 
             try
             {
-                object[] params1 = (object[])pDataIn;
                 object[] params2;
-                int a = com.procesar(params1, out params2, out pStError);
+                int a = com.procesar((object[])pDataIn, out params2, out pStError);
                 pDataOut = params2;
 
                 return a;
@@ -531,9 +520,8 @@ namespace KNmPcoutBD
 
             try
             {
-                object[] params1 = (object[])pDataIn;
                 object[] params2;
-                int a = com.progreso(params1, out params2, out pStError);
+                int a = com.progreso((object[])pDataIn, out params2, out pStError);
                 pDataOut = params2;
 
                 return a;
