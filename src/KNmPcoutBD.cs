@@ -494,9 +494,9 @@ namespace KNmPcoutBD
 
             try
             {
-                object[] params2;
-                int a = com.procesar((object[])pDataIn, out params2, out pStError);
-                pDataOut = params2;
+                object[] arrOut;
+                int a = com.procesar((object[])pDataIn, out arrOut, out pStError);
+                pDataOut = arrOut;
 
                 return a;
             }
@@ -520,9 +520,9 @@ namespace KNmPcoutBD
 
             try
             {
-                object[] params2;
-                int a = com.progreso((object[])pDataIn, out params2, out pStError);
-                pDataOut = params2;
+                object[] arrOut;
+                int a = com.progreso((object[])pDataIn, out arrOut, out pStError);
+                pDataOut = arrOut;
 
                 return a;
             }
